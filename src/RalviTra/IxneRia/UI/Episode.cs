@@ -2,6 +2,7 @@ namespace RalviTra.IxneRia.UI
 {
 	using System.Collections;
 	using AssetBundles;
+	using RalviTra.Library.Net;
 
 	/// <summary>
 	/// An episode represents one story of the game.

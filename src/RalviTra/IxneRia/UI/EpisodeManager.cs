@@ -5,7 +5,6 @@ namespace RalviTra.IxneRia.UI
 	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
-	using RalviTra.Library.Databases;
 	using RalviTra.Library.Net;
 	using AssetBundles;
 	using UnityEngine;
@@ -160,6 +159,8 @@ namespace RalviTra.IxneRia.UI
 					yield return AssetBundleManager.Initialize(true);
 				}
 			}
+
+			LoadLocalData();
 
             // Use unsecure Episode Ids
 		    for (int i = 0; i < 4; i++)
