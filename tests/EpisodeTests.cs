@@ -35,10 +35,8 @@ public class EpisodeTests : SceneTest
 
         Await(episode.ValidateKey());
         Assert.Equal(Episode.EpisodeState.Locked, episode.State);
-        Assert.Null(LoadSceneEpisodeWithoutKey().ValidateKey());
+        Assert.Null(EpisodeManager.Instance.GetEpisode("1").ValidateKey());
     }
-
-    private static Episode LoadSceneEpisodeWithoutKey() => EpisodeManager.Instance.GetEpisode("1");
 
     [Fact]
     public void ActivatingAKeyIsRefusedByTheShop()

@@ -144,13 +144,18 @@ namespace AssetBundles
             var cached = AssetBundleManager.CachePath(Name);
             if (_refresh || !File.Exists(cached))
                 return false;
-            Finish(File.ReadAllBytes(cached));
+            Read(File.ReadAllBytes(cached));
             return true;
         }
 
         protected override void Finish(byte[] bytes)
         {
             File.WriteAllBytes(AssetBundleManager.CachePath(Name), bytes);
+            Read(bytes);
+        }
+
+        private static void Read(byte[] bytes)
+        {
             AssetBundleManager.AssetBundleManifestObject = System.Text.Encoding.UTF8.GetString(bytes)
                 .Split('\n').Select(line => line.Trim()).Where(line => line.Length > 0).ToArray();
         }
