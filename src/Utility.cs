@@ -10,7 +10,7 @@ public class Utility
     /// </summary>
     public static bool CheckIsUrlFormat(string strValue)
     {
-        return CheckIsFormat("(http://)?([\\w-]+\\.)+[\\w-]+(/[\\w- ./?%&=]*)?", strValue);
+        return CheckIsFormat("^(http://)?([\\w-]+\\.)+[\\w-]+(/[\\w- ./?%&=]*)?$", strValue);
     }
 
     /// <summary>

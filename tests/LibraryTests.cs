@@ -46,6 +46,7 @@ public class LibraryTests : SceneTest
     {
         Assert.True(Utility.CheckIsUrlFormat("http://files.episodes.example/files/app1"));
         Assert.False(Utility.CheckIsUrlFormat("not a url"));
+        Assert.False(Utility.CheckIsUrlFormat("see files.episodes.example now"));
         Assert.False(Utility.CheckIsUrlFormat(string.Empty));
     }
 

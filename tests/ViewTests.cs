@@ -45,9 +45,12 @@ public class ViewTests : SceneTest
     {
         LoadScene();
         var scan = Find<UIScanQRView>();
+        scan.Show();
         scan.BackPressed();
         Assert.True(RunUntil(() => scan.State == UIView.States.Hidden && Find<UICodeChoiceView>().State == UIView.States.Visible));
-        Find<QRCodeDecodeController>().Scan("KEY-1");
+        var scanner = Find<QRCodeDecodeController>();
+        scanner.StartWork();
+        scanner.Scan("KEY-1");
         Assert.Equal(UIView.States.Hidden, Find<UILoadingScreen>().State);
     }
 

@@ -63,6 +63,8 @@ namespace RalviTra.IxneRia.UI
             if(!immediate)
                 UIManager.Instance.HideView<UIWrongCodeView>();
             
+            // Removing first keeps one subscription when Show is called on a view already shown.
+            _qrScanner.onQRScanFinished -= QRScanned;
             _qrScanner.onQRScanFinished += QRScanned;
             _qrScanner.Reset();
             _qrScanner.StartWork();

@@ -202,23 +202,26 @@ namespace RalviTra.IxneRia.UI
         {
             // Start event
             OnAnimationStarted(new AnimationStartedArgs());
+            States transition = State;
 
-            // Wait for animation to end
+            // Wait for animation to end. The Animator takes up the played state on its next
+            // update, so clip info is read from the next frame on.
+            yield return null;
             while (Animator.GetCurrentAnimatorClipInfo(0).Length == 0)
             {
-                // Right after Play, layer 0 may report no clip yet, so this polls once per frame
-                // until one appears.
+                // Layer 0 may report no clip yet, so this polls once per frame until one appears.
                 yield return null;
             }
             // The wait is the clip length in scaled time, for example 0.5 s for a half-second
             // clip, regardless of any Animator speed.
             yield return new WaitForSeconds(Animator.GetCurrentAnimatorClipInfo(0)[0].clip.length);
 
-            // Change State
+            // Change State. A Show or Hide issued meanwhile runs its own wait, so this one ends
+            // without settling the state or raising the finish event.
+            if (State != transition)
+                yield break;
             if (State == States.TransitionToHidden)
             {
-                // State is read after the wait, so a Show or Hide issued meanwhile decides what
-                // this coroutine applies.
                 gameObject.SetActive(false);
                 State = States.Hidden;
             }

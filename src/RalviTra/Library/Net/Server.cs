@@ -74,14 +74,14 @@ namespace RalviTra.Library.Net
 			switch (GetArgsEncoding)
 			{
 				case GetArgsEncoding.Query:
-					mergedArguments = MergeToQueryString(getArgs, !relativePath.Contains("?"));
+					mergedArguments = MergeToQueryString(getArgs, (relativePath == null || !relativePath.Contains("?")));
 					break;
 				case GetArgsEncoding.Path:
 					mergedArguments = MergeToPathString(getArgs, !string.IsNullOrEmpty(relativePath));
 					break;
 				default:
 					Debug.LogWarning("Unknown args encoding!");
-					mergedArguments = MergeToQueryString(getArgs, !relativePath.Contains("?"));
+					mergedArguments = MergeToQueryString(getArgs, (relativePath == null || !relativePath.Contains("?")));
 					break;
 			}
 			var fullUrl = GetFullUrl(relativePath) + mergedArguments;
